@@ -1,0 +1,7 @@
+namespace Fusion.EncryptedUserProfile.Domain
+{
+    public class CheckUsernameRequest
+    {
+        public string Username { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Fusion.EncryptedUserProfile.Models
+{
+    public class ProfileViewModel
+    {
+    }
+}
