@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Web;
 using System.Web.UI.WebControls;
 using System.Xml;
-using DotNetNuke.Common.Utilities;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke;

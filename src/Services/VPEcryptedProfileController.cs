@@ -11,8 +11,6 @@ using Newtonsoft.Json;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security;
-using DotNetNuke.Security.Permissions;
-using DotNetNuke.Entities.Modules.Settings;
 using DotNetNuke.Entities.Portals;
 
 

@@ -14,9 +14,7 @@ namespace Fusion.EncryptedUserProfile.Components.Licensing
     using System.Xml.Serialization;
     using DnnMasters.Fusion.LS.Client;
     using DnnMasters.Fusion.LS.Client.LicService;
-    using DotNetNuke.Instrumentation;
     using DotNetNuke.Services.Exceptions;
-    using DotNetNuke.Services.Scheduling;
 
     public class RegisteredLicenseMonitorEx : IDisposable
     {

@@ -1,15 +1,11 @@
 using System;
-using DotNetNuke.Security.Membership;
 using Fusion.EncryptedUserProfile.Components;
 using System.Web.UI;
 using DotNetNuke.Entities.Modules;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Framework;
-using DotNetNuke.Security.Roles;
-using DotNetNuke.Security.Permissions;
 using System.Web.UI.WebControls;
 using DotNetNuke.Entities.Modules.Actions;
-using DotNetNuke.UI.Utilities;
 using System.Web.UI.HtmlControls;
 using DotNetNuke.Services.Localization;
 using DotNetNuke.Common;

@@ -1,0 +1,48 @@
+using System;
+using DotNetNuke.Entities.Profile;
+using DotNetNuke.Entities.Users;
+using DotNetNuke.Security.Profile;
+
+namespace Fusion.EncryptedUserProfile.Components
+{
+    /// <summary>
+    /// Profile provider that keeps the properties listed in Fusion_EUP_ProfilesAllowed encrypted at rest
+    /// </summary>
+    public class FusionEUPProfileProvider : DNNProfileProvider
+    {
+        public override void GetUserProfile(ref UserInfo user)
+        {
+            base.GetUserProfile(ref user);
+            cryptAllowedProperties(user, CryptoHelper.decrypt);
+        }
+
+        public override void UpdateUserProfile(UserInfo user)
+        {
+            cryptAllowedProperties(user, CryptoHelper.encrypt);
+            try
+            {
+                base.UpdateUserProfile(user);
+            }
+            finally
+            {
+                cryptAllowedProperties(user, CryptoHelper.decrypt);
+            }
+        }
+
+        private static void cryptAllowedProperties(UserInfo user, Func<string, string, string, string> crypt)
+        {
+            string cryptoIV = Utils.ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_IV));
+            string cryptoKey = Utils.ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_Key));
+
+            foreach (ProfilesAllowedInfo item in ProfilesAllowedController.GetProfilesAllowed())
+            {
+                ProfilePropertyDefinition definition = ProfileController.GetPropertyDefinition(item.PropertyDefinitionId, user.PortalID);
+                string currentvalue = definition == null ? null : user.Profile.GetPropertyValue(definition.PropertyName);
+                if (!string.IsNullOrEmpty(currentvalue))
+                {
+                    user.Profile.SetProfileProperty(definition.PropertyName, crypt(currentvalue, cryptoKey, cryptoIV));
+                }
+            }
+        }
+    }
+}
