@@ -143,10 +143,12 @@ namespace DotNetNuke.Services.Exceptions
 {
     public class Exceptions
     {
-        /// <summary>Writes the exception to standard error: the host site's start command keeps it in its log.</summary>
+        /// <summary>Appends the exception to the site's App_Data/Exceptions.log (outside a site: to standard error).</summary>
         public static void LogException(Exception exc)
         {
-            Console.Error.WriteLine(DateTime.Now.ToString("s") + " " + exc);
+            string line = DateTime.Now.ToString("s") + " " + exc + Environment.NewLine;
+            if (HttpRuntime.AppDomainAppPath == null) Console.Error.Write(line);
+            else System.IO.File.AppendAllText(System.IO.Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Exceptions.log"), line);
         }
 
         public static void ProcessModuleLoadException(Control control, Exception exc)

@@ -13,6 +13,7 @@ namespace Fusion.EncryptedUserProfile.Components.Licensing
         private const string _c_Banner = "<div id=\"FusionEUP_EvaluationBanner\" style=\"background:#c00;color:#fff;padding:10px;text-align:center;font-weight:bold\">The evaluation of the Encrypted User Profile module has expired. Please register a license.</div>";
         private readonly Stream _sink;
         private readonly MemoryStream _buffer = new MemoryStream();
+        private bool _bannerWritten;
 
         public EvaluationFilterInfo(Stream sink)
         {
@@ -24,28 +25,38 @@ namespace Fusion.EncryptedUserProfile.Components.Licensing
             _buffer.Write(buffer, offset, count);
         }
 
-        public override void Close()
+        public override void Flush()
         {
             byte[] output = _buffer.ToArray();
+            _buffer.SetLength(0);
             // Latin-1 keeps one character a byte, so the match index is the byte offset
-            Match body = Regex.Match(Encoding.GetEncoding("ISO-8859-1").GetString(output), "<body[^>]*>", RegexOptions.IgnoreCase);
+            Match body = _bannerWritten ? Match.Empty : Regex.Match(Encoding.GetEncoding("ISO-8859-1").GetString(output), "<body[^>]*>", RegexOptions.IgnoreCase);
+            int at = body.Success ? body.Index + body.Length : output.Length;
+            send(output, 0, at);
             if (body.Success)
             {
-                int at = body.Index + body.Length;
                 byte[] banner = Encoding.UTF8.GetBytes(_c_Banner);
-                _sink.Write(output, 0, at);
-                _sink.Write(banner, 0, banner.Length);
-                _sink.Write(output, at, output.Length - at);
+                send(banner, 0, banner.Length);
+                _bannerWritten = true;
             }
-            else
-            {
-                _sink.Write(output, 0, output.Length);
-            }
+            send(output, at, output.Length - at);
+            _sink.Flush();
+        }
+
+        // the response stream refuses an empty write at the end of a buffer
+        private void send(byte[] bytes, int offset, int count)
+        {
+            if (count > 0)
+                _sink.Write(bytes, offset, count);
+        }
+
+        public override void Close()
+        {
+            Flush();
             _sink.Close();
             base.Close();
         }
 
-        public override void Flush() { }
         public override bool CanRead { get { return false; } }
         public override bool CanSeek { get { return false; } }
         public override bool CanWrite { get { return true; } }
