@@ -69,8 +69,10 @@ namespace Fusion.EncryptedUserProfile.Tests
         public void ProviderSwitch_BacksUpWebConfigAndTogglesProviderNode()
         {
             UseKeyAndAllow(3);
-            string plain = Site.StoredValue(2, 3);
-            Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = 2 AND PropertyDefinitionID = 3", CryptoHelper.encrypt(plain, Key, IV));
+            string[] phones = { Site.StoredValue(1, 3), Site.StoredValue(2, 3), Site.StoredValue(3, 3) };
+            string plain = phones[1];
+            for (int user = 1; user <= 3; user++)
+                Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = @1 AND PropertyDefinitionID = 3", CryptoHelper.encrypt(phones[user - 1], Key, IV), user);
             try
             {
                 string page = Site.Get();
@@ -96,7 +98,8 @@ namespace Fusion.EncryptedUserProfile.Tests
                 string backup = Path.Combine(Site.Path, "DesktopModules/.Fusion.EncryptedUserProfile/Config/web.config.resx");
                 if (File.Exists(backup)) File.Copy(backup, Path.Combine(Site.Path, "web.config"), true);
                 Site.SignIn(1);
-                Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = 2 AND PropertyDefinitionID = 3", plain);
+                for (int user = 1; user <= 3; user++)
+                    Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = @1 AND PropertyDefinitionID = 3", phones[user - 1], user);
                 UseKeyAndAllow();
             }
         }
@@ -122,15 +125,15 @@ namespace Fusion.EncryptedUserProfile.Tests
             string[] phones = { Site.StoredValue(1, 3), Site.StoredValue(2, 3) }, firstNames = { Site.StoredValue(1, 1), Site.StoredValue(2, 1) };
             try
             {
-                string page = Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$2", "on");
+                string page = Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$2", "3");
                 Assert.Contains("The settings were saved.", page);
                 WaitFor(() => Site.StoredValue(2, 3) == CryptoHelper.encrypt(phones[1], Key, IV) && Site.StoredValue(1, 3) == CryptoHelper.encrypt(phones[0], Key, IV));
 
-                Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$0", "on");
+                Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$0", "1");
                 WaitFor(() => Site.StoredValue(2, 3) == phones[1] && Site.StoredValue(2, 1) == CryptoHelper.encrypt(firstNames[1], Key, IV));
                 Assert.Equal(new[] { 1 }, ProfilesAllowedController.GetProfilesAllowed().Select(p => p.PropertyDefinitionId));
 
-                page = Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$0", "on", "_ctlProfileConfig$_chklstProfiles$3", "on");
+                page = Site.PostBack(Site.Get(), "_ctlProfileConfig$_lnkUpdate", "_ctlProfileConfig$_chklstProfiles$0", "1", "_ctlProfileConfig$_chklstProfiles$3", "4");
                 Assert.Contains("During the evaluation only one profile property can be encrypted. Nothing was saved.", page);
                 Assert.Equal(new[] { 1 }, ProfilesAllowedController.GetProfilesAllowed().Select(p => p.PropertyDefinitionId));
             }
