@@ -8,7 +8,6 @@ using System.Threading;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
 using Fusion.EncryptedUserProfile.Components;
-using Fusion.EncryptedUserProfile.Components.Licensing;
 using Xunit;
 
 namespace Fusion.EncryptedUserProfile.Tests
@@ -183,7 +182,7 @@ namespace Fusion.EncryptedUserProfile.Tests
         }
 
         [Fact]
-        public void ExpiredEvaluation_SaysSoAndBannerFollowsBody()
+        public void ExpiredEvaluation_SaysSoAndPutsBannerAfterBodyOnEveryPage()
         {
             const string start = "EvaluationStart_127.0.0.1";
             GlobalSettingsController.SetSettingValue(start, Utils.ReturnEncryptedSettingValue(DateTime.Now.AddDays(-31).ToString("o", CultureInfo.InvariantCulture)));
@@ -192,13 +191,8 @@ namespace Fusion.EncryptedUserProfile.Tests
                 Site.EditWebConfig(doc => { });
                 string page = Site.Get();
                 Assert.Contains("Evaluation has expired for domain: 127.0.0.1", page);
-                var response = new MemoryStream();
-                using (var filter = new EvaluationFilterInfo(response))
-                {
-                    byte[] bytes = System.Text.Encoding.UTF8.GetBytes(page);
-                    filter.Write(bytes, 0, bytes.Length);
-                }
-                Assert.Matches("<body>\\s*<div id=\"FusionEUP_EvaluationBanner\"[^>]*>The evaluation", System.Text.Encoding.UTF8.GetString(response.ToArray()));
+                Assert.Matches("<body>\\s*<div id=\"FusionEUP_EvaluationBanner\"", page);
+                Assert.Matches("<body>\\s*<div id=\"FusionEUP_EvaluationBanner\"", Site.Get("Users.aspx"));
             }
             finally
             {

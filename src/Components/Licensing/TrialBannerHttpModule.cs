@@ -10,7 +10,7 @@ namespace Fusion.EncryptedUserProfile.Components.Licensing
     {
         public void Init(HttpApplication context)
         {
-            context.PostReleaseRequestState += (context_ReleaseRequestState);
+            context.ReleaseRequestState += (context_ReleaseRequestState);
         }
 
         public void Dispose()
