@@ -46,6 +46,35 @@ namespace Fusion.EncryptedUserProfile.Tests
         }
 
         [Fact]
+        public void LicenseMonitor_RechecksOnlyDomainsCheckedOverSevenDaysAgo()
+        {
+            var controller = new FusionEUP_LicenseDomainsController();
+            var usa = new CultureInfo("en-US");
+            Func<string, int, int> add = (domain, daysAgo) =>
+            {
+                var info = new FusionEUP_LicenseDomainsInfo { EncryptInput = true };
+                info.Domain = domain;
+                info.DomainStatus = "LocalLimitExceeded";
+                info.LastCheck = DateTime.Now.AddDays(-daysAgo).ToString(usa);
+                return controller.Add(info);
+            };
+            int old = add("old.example", 8), recent = add("recent.example", 2);
+            try
+            {
+                Site.EditWebConfig(doc => { });
+                Assert.Equal("DomainNotLicensed", controller.GetItem(old).DecryptedDomainDomainStatus);
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(controller.GetItem(old).DecryptedDomainLastCheck, usa).Date);
+                Assert.Equal("LocalLimitExceeded", controller.GetItem(recent).DecryptedDomainDomainStatus);
+                Assert.Equal(DateTime.Today.AddDays(-2), Convert.ToDateTime(controller.GetItem(recent).DecryptedDomainLastCheck, usa).Date);
+            }
+            finally
+            {
+                controller.Delete(old);
+                controller.Delete(recent);
+            }
+        }
+
+        [Fact]
         public void EvaluationDaysLeft_CountFromFirstSightOfHost()
         {
             const string host = "Days.Example", setting = "EvaluationStart_days.example";
