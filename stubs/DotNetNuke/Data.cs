@@ -46,6 +46,9 @@ namespace DotNetNuke.Data
             }
         }
 
+        /// <summary>The object's name with the database owner and object qualifier before it.</summary>
+        internal string QualifiedName(string name) { return DatabaseOwner + ObjectQualifier + name; }
+
         public string UpgradeConnectionString
         {
             get { return ConfigurationManager.ConnectionStrings[Settings.Attributes["connectionStringName"]].ConnectionString; }
@@ -79,7 +82,7 @@ namespace DotNetNuke.Data
         {
             if (type == CommandType.StoredProcedure)
             {
-                sql = "SELECT * FROM " + DataProvider.Instance().DatabaseOwner + DataProvider.Instance().ObjectQualifier + sql
+                sql = "SELECT * FROM " + DataProvider.Instance().QualifiedName(sql)
                     + "(" + string.Join(", ", args.Select((a, i) => "@" + i)) + ")";
             }
             var command = new NpgsqlCommand(Regex.Replace(sql, @"@(\d+)", "@p$1"), _connection);
@@ -158,8 +161,7 @@ namespace DotNetNuke.Data
         public Repository(DataContext context)
         {
             _context = context;
-            _table = DataProvider.Instance().DatabaseOwner + DataProvider.Instance().ObjectQualifier
-                + typeof(T).GetCustomAttribute<TableNameAttribute>().TableName;
+            _table = DataProvider.Instance().QualifiedName(typeof(T).GetCustomAttribute<TableNameAttribute>().TableName);
             _key = typeof(T).GetCustomAttribute<PrimaryKeyAttribute>();
             _keyProperty = typeof(T).GetProperty(_key.ColumnName);
             _columns = typeof(T).GetProperties().Where(p => p.CanWrite && p.CanRead).ToList();

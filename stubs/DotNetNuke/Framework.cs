@@ -91,7 +91,7 @@ namespace DotNetNuke.Entities.Host
                 using (IDataContext context = DataContext.Instance())
                 {
                     return context.ExecuteScalar<string>(CommandType.Text,
-                        "SELECT SettingValue FROM " + DataProvider.Instance().DatabaseOwner + DataProvider.Instance().ObjectQualifier + "HostSettings WHERE SettingName = @0", "GUID");
+                        "SELECT SettingValue FROM " + DataProvider.Instance().QualifiedName("HostSettings") + " WHERE SettingName = @0", "GUID");
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace DotNetNuke.Entities.Users
             }
         }
 
-        internal static string Table(string name) { return DataProvider.Instance().DatabaseOwner + DataProvider.Instance().ObjectQualifier + name; }
+        internal static string Table(string name) { return DataProvider.Instance().QualifiedName(name); }
     }
 
     public class UserController
