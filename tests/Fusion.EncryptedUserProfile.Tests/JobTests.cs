@@ -47,8 +47,9 @@ namespace Fusion.EncryptedUserProfile.Tests
         {
             string page = Site.PostBack(Site.Get(), "_ctlGlobalOptions$btnGenerateKeyValues");
             string key = Site.InputValue(page, "_ctlGlobalOptions$_txtCrypto_Key"), iv = Site.InputValue(page, "_ctlGlobalOptions$_txtCrypto_IV");
-            Assert.Matches("^[0-9a-f]{16}$", key);
-            Assert.Matches("^[0-9a-f]{16}$", iv);
+            Assert.Matches("^[A-Za-z0-9+/]{16}$", key);
+            Assert.Matches("^[A-Za-z0-9+/]{16}$", iv);
+            Assert.DoesNotMatch("^[0-9a-f]*$", key + iv);
             Assert.NotEqual(key, iv);
         }
 
@@ -120,7 +121,7 @@ namespace Fusion.EncryptedUserProfile.Tests
         [Fact]
         public void Update_EncryptsChosenDecryptsDroppedAndRefusesTwoInEvaluation()
         {
-            UseKeyAndAllow();
+            UseKeyAndAllow(99); // a record whose property definition was deleted
             string[] phones = { Site.StoredValue(1, 3), Site.StoredValue(2, 3) }, firstNames = { Site.StoredValue(1, 1), Site.StoredValue(2, 1) };
             try
             {

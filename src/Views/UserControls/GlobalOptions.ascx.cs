@@ -42,12 +42,16 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
 
         private void BtnGenerateKeyValues_Click(object sender, EventArgs e)
         {
-            string sKey = System.Guid.NewGuid().ToString();
-            string sIV = System.Guid.NewGuid().ToString();
-            sKey = sKey.ToLower().Replace("{", "").Replace("{", "").Replace("-", "");
-            sIV = sIV.ToLower().Replace("{", "").Replace("{", "").Replace("-", "");
-            sKey = sKey.Substring(0, 16);
-            sIV = sIV.Substring(0, 16);
+            byte[] bKey = new byte[12];
+            byte[] bIV = new byte[12];
+            using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
+            {
+                rng.GetBytes(bKey);
+                rng.GetBytes(bIV);
+            }
+            // 12 random bytes give 16 Base64 characters, the 16 bytes the cipher takes
+            string sKey = Convert.ToBase64String(bKey);
+            string sIV = Convert.ToBase64String(bIV);
 
 
             _txtCrypto_Key.Text = sKey;

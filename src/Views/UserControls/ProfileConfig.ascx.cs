@@ -88,7 +88,8 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
                 {
                     ProfilesAllowedController.DeleteProfileAllowed(itm.AllowedProfileId);
                     ProfilePropertyDefinition firstItem = ProfileController.GetPropertyDefinition(itm.PropertyDefinitionId, PortalId);
-                    profileNames_toRemove.Add(firstItem.PropertyName);
+                    if (firstItem != null)
+                        profileNames_toRemove.Add(firstItem.PropertyName);
                 }
                 
                 foreach (ListItem firstItem in _chklstProfiles.Items)
