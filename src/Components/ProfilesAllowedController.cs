@@ -58,7 +58,7 @@ namespace Fusion.EncryptedUserProfile.Components
             using (IDataContext ctx = DataContext.Instance())
             {
                 var rep = ctx.GetRepository<ProfilesAllowedInfo>();
-                retVal = rep.GetPage(pageIndex, pagesize);
+                retVal = rep.Find(pageIndex, pagesize, sqlcondition);
             }
             return retVal;
         }

@@ -143,7 +143,7 @@ namespace DotNetNuke.Data
     {
         IEnumerable<T> Get();
         T GetById<TKey>(TKey id);
-        IEnumerable<T> GetPage(int pageIndex, int pageSize);
+        IEnumerable<T> Find(int pageIndex, int pageSize, string sqlCondition, params object[] args);
         void Insert(T item);
         void Update(T item);
         void Delete(T item);
@@ -174,9 +174,10 @@ namespace DotNetNuke.Data
             return _context.ExecuteSingleOrDefault<T>(CommandType.Text, "SELECT * FROM " + _table + " WHERE " + _key.ColumnName + " = @0", id);
         }
 
-        public IEnumerable<T> GetPage(int pageIndex, int pageSize)
+        public IEnumerable<T> Find(int pageIndex, int pageSize, string sqlCondition, params object[] args)
         {
-            return _context.ExecuteQuery<T>(CommandType.Text, "SELECT * FROM " + _table + " ORDER BY " + _key.ColumnName + " LIMIT @0 OFFSET @1", pageSize, pageIndex * pageSize);
+            return _context.ExecuteQuery<T>(CommandType.Text, "SELECT * FROM " + _table + " " + sqlCondition + " ORDER BY " + _key.ColumnName
+                + " LIMIT @" + args.Length + " OFFSET @" + (args.Length + 1), args.Concat(new object[] { pageSize, pageIndex * pageSize }).ToArray());
         }
 
         public void Insert(T item)
