@@ -70,7 +70,7 @@ namespace Fusion.EncryptedUserProfile.Tests
         {
             UseKeyAndAllow(3);
             string[] phones = { Site.StoredValue(1, 3), Site.StoredValue(2, 3), Site.StoredValue(3, 3) };
-            string plain = phones[1];
+            string plain = phones[1], webConfig = Path.Combine(Site.Path, "web.config"), config = File.ReadAllText(webConfig);
             for (int user = 1; user <= 3; user++)
                 Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = @1 AND PropertyDefinitionID = 3", CryptoHelper.encrypt(phones[user - 1], Key, IV), user);
             try
@@ -80,13 +80,13 @@ namespace Fusion.EncryptedUserProfile.Tests
                 page = Site.PostBack(page, "_ctlGlobalOptions$_cmdEnableAudit");
                 Assert.Contains("value=\"Encrypted profile provider is enabled: disable it\"", page);
                 Assert.True(File.Exists(Path.Combine(Site.Path, "DesktopModules/.Fusion.EncryptedUserProfile/Config/web.config.resx")));
-                Assert.Contains("defaultProvider=\"FusionEUPProfileProvider\"", File.ReadAllText(Path.Combine(Site.Path, "web.config")));
+                Assert.Contains("defaultProvider=\"FusionEUPProfileProvider\"", File.ReadAllText(webConfig));
                 Site.Restarted();
                 Assert.Contains(">" + plain + "</td>", Site.Get("Users.aspx"));
 
                 page = Site.PostBack(Site.Get(), "_ctlGlobalOptions$_cmdEnableAudit");
                 Assert.Contains("value=\"Encrypted profile provider is disabled: enable it\"", page);
-                Assert.DoesNotContain("FusionEUPProfileProvider", File.ReadAllText(Path.Combine(Site.Path, "web.config")));
+                Assert.DoesNotContain("FusionEUPProfileProvider", File.ReadAllText(webConfig));
                 Site.Restarted();
                 Assert.DoesNotContain(">" + plain + "</td>", Site.Get("Users.aspx"));
 
@@ -95,8 +95,7 @@ namespace Fusion.EncryptedUserProfile.Tests
             }
             finally
             {
-                string backup = Path.Combine(Site.Path, "DesktopModules/.Fusion.EncryptedUserProfile/Config/web.config.resx");
-                if (File.Exists(backup)) File.Copy(backup, Path.Combine(Site.Path, "web.config"), true);
+                File.WriteAllText(webConfig, config);
                 Site.SignIn(1);
                 for (int user = 1; user <= 3; user++)
                     Site.Execute("UPDATE dbo.UserProfile SET PropertyValue = @0 WHERE UserID = @1 AND PropertyDefinitionID = 3", phones[user - 1], user);
