@@ -26,7 +26,7 @@ cp "$repo"/stubs/Site/{Global.asax,Default.aspx,Users.aspx} "$site/"
 pkill -f "fastcgi-mono-server4.exe /applications=/:$site" || true
 sleep 1
 (cd "$site" && nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 >> "$run/site.log" 2>&1 &)
-sed "s#SITE#$run#g; s#root $run;#root $site;#" "$repo/stubs/Site/nginx.conf" > "$run/nginx.conf"
+sed "s#RUN#$run#g; s#SITE#$site#g" "$repo/stubs/Site/nginx.conf" > "$run/nginx.conf"
 nginx -c "$run/nginx.conf"
 for i in $(seq 1 120); do
     curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx && { echo "site: http://127.0.0.1:8080/Default.aspx"; exit 0; }
