@@ -75,10 +75,9 @@ namespace Fusion.EncryptedUserProfile.Components
             bool retVal = false;
             try
             {
-                string cryptoIV = ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue("Crypto_IV"));
-                string cryptoKey = ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue("Crypto_Key"));
+                string cryptoIV = ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_IV));
+                string cryptoKey = ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_Key));
 
-                UserController uc = new UserController();
                 int totalRecords = 0;
                 ArrayList users = UserController.GetUsers(portalId, 0, 9999999, ref totalRecords, true, false);
                 foreach (UserInfo item in users)
