@@ -17,10 +17,10 @@ namespace Fusion.EncryptedUserProfile.Components
             cryptoProvider.Key = Encoding.UTF8.GetBytes(pIV);   //16 bytes
             cryptoProvider.Mode = CipherMode.CBC; 
             cryptoProvider.Padding = PaddingMode.PKCS7; 
-            var tea = Encoding.Unicode.GetBytes(text);
+            var plainBuffer = Encoding.Unicode.GetBytes(text);
             using (var encryptor = cryptoProvider.CreateEncryptor())
             {
-                return Convert.ToBase64String(encryptor.TransformFinalBlock(tea, 0, tea.Length));
+                return Convert.ToBase64String(encryptor.TransformFinalBlock(plainBuffer, 0, plainBuffer.Length));
             }
         }
 
