@@ -82,22 +82,20 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
                 List<string> profileNames = new List<string>();
                 List<string> profileNames_toRemove = new List<string>();
                
-                ProfileController ctrl = new ProfileController();
-                
                 foreach (var itm in allProfilesAllowed)
                 {
                     ProfilesAllowedController.DeleteProfileAllowed(itm.AllowedProfileId);
-                    ProfilePropertyDefinition firstItem = ProfileController.GetPropertyDefinition(itm.PropertyDefinitionId, PortalId);
-                    if (firstItem != null)
-                        profileNames_toRemove.Add(firstItem.PropertyName);
+                    ProfilePropertyDefinition definition = ProfileController.GetPropertyDefinition(itm.PropertyDefinitionId, PortalId);
+                    if (definition != null)
+                        profileNames_toRemove.Add(definition.PropertyName);
                 }
                 
-                foreach (ListItem firstItem in _chklstProfiles.Items)
+                foreach (ListItem item in _chklstProfiles.Items)
                 {
-                    if (firstItem.Selected)
+                    if (item.Selected)
                     {
-                        profileNames.Add(firstItem.Text);
-                        ProfilesAllowedController.AddProfileAllowed(new ProfilesAllowedInfo() { PropertyDefinitionId = Convert.ToInt32(firstItem.Value) });
+                        profileNames.Add(item.Text);
+                        ProfilesAllowedController.AddProfileAllowed(new ProfilesAllowedInfo() { PropertyDefinitionId = Convert.ToInt32(item.Value) });
                     }
 
                 }
