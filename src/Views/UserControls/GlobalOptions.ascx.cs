@@ -90,7 +90,7 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
 
         private void _cmdEnableAudit_Click(object sender, EventArgs e)
         {
-            string webAppDirectory = Globals.ApplicationMapPath + "\\web.config";
+            string webConfigPath = Globals.ApplicationMapPath + "\\web.config";
 
             string sWebPath = System.Web.HttpRuntime.AppDomainAppPath + "\\DesktopModules\\.Fusion.EncryptedUserProfile\\Config\\";
             if (!Directory.Exists(sWebPath))
@@ -103,7 +103,7 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
             }
 
 
-            File.Copy(webAppDirectory, sWebPath + "\\web.config.resx", true);
+            File.Copy(webConfigPath, sWebPath + "\\web.config.resx", true);
 
             WebConfigController webConfigObj = new WebConfigController();
             
@@ -117,11 +117,11 @@ namespace Fusion.EncryptedUserProfile.Views.UserControls
 
         private void setButtonCaption()
         {
-            string webAppDirectory = Globals.ApplicationMapPath + "\\web.config";
+            string webConfigPath = Globals.ApplicationMapPath + "\\web.config";
 
             XmlDocument doc = new XmlDocument();
 
-            FileStream fs = new FileStream(webAppDirectory, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            FileStream fs = new FileStream(webConfigPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             try
             {
                 bool IsFusionProfileConnected = false;
