@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using DotNetNuke.Entities.Profile;
 using DotNetNuke.Entities.Users;
 using DotNetNuke.Security.Profile;
@@ -34,13 +36,12 @@ namespace Fusion.EncryptedUserProfile.Components
             string cryptoIV = Utils.ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_IV));
             string cryptoKey = Utils.ReturnDecryptedSettingValue(GlobalSettingsController.GetSettingValue(Consts._c_Sett_Crypto_Key));
 
-            foreach (ProfilesAllowedInfo item in ProfilesAllowedController.GetProfilesAllowed())
+            var allowedIds = new HashSet<int>(ProfilesAllowedController.GetProfilesAllowed().Select(item => item.PropertyDefinitionId));
+            foreach (ProfilePropertyDefinition property in user.Profile.ProfileProperties)
             {
-                ProfilePropertyDefinition definition = ProfileController.GetPropertyDefinition(item.PropertyDefinitionId, user.PortalID);
-                string currentvalue = definition == null ? null : user.Profile.GetPropertyValue(definition.PropertyName);
-                if (!string.IsNullOrEmpty(currentvalue))
+                if (allowedIds.Contains(property.PropertyDefinitionId) && !string.IsNullOrEmpty(property.PropertyValue))
                 {
-                    user.Profile.SetProfileProperty(definition.PropertyName, crypt(currentvalue, cryptoKey, cryptoIV));
+                    property.PropertyValue = crypt(property.PropertyValue, cryptoKey, cryptoIV);
                 }
             }
         }
